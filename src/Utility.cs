@@ -29,6 +29,7 @@ namespace Flickr_Baby {
                     // follow do not depend on line structure.
                     content.Append(read.ReadLine());
                 }
+                read.Close();
                 return content;
             } catch (Exception e) {
                 Form1.logger(e.StackTrace);
