@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 // load_xml and logger use the working directory, so the tests run one at a time.
@@ -85,6 +86,17 @@ namespace Flickr_Baby {
             Assert.Equal("wallpaper", form.search);
             Assert.False(form.save);
             Assert.NotEmpty(File.ReadAllText("log.txt"));
+        }
+
+        [Fact]
+        public void get_content_lets_go_of_its_connection() {
+            // Mono opens two connections a host; a reader left open holds one, and the third
+            // request through the Flickr stand-in would wait for ever.
+            var requests = Task.Run(() => {
+                for (int page = 1; page <= 3; page++)
+                    Assert.NotNull(Utility.get_content("wallpaper&page=" + page));
+            });
+            Assert.True(requests.Wait(20000));
         }
 
         [Fact]
