@@ -7,6 +7,8 @@ command -v mono >/dev/null && command -v xvfb-run >/dev/null && command -v xauth
     { apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete xvfb xauth; }
 mkdir -p stubs/bin
 gcc -shared -fPIC -o stubs/bin/libuser32.so stubs/user32.c
+# Build before http_proxy points at the stand-in: the package restore must reach the registry.
+dotnet build tests
 port=${FLICKR_PORT:-8123}
 python3 stubs/flickr.py "$port" 2>stubs/bin/flickr.log &
 trap "kill $!" EXIT
@@ -14,8 +16,7 @@ until (echo >/dev/tcp/127.0.0.1/"$port") 2>/dev/null; do sleep 0.2; done
 export http_proxy=http://127.0.0.1:$port LD_LIBRARY_PATH=$PWD/stubs/bin
 x=; [ -n "${DISPLAY:-}" ] || x="xvfb-run -a"
 if [ "${1:-}" = test ]; then
-    $x dotnet test tests
+    $x dotnet test tests --no-build
 else
-    dotnet build src
     cd src/bin/Debug/net48 && $x mono Flickr_Baby.exe
 fi
