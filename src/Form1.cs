@@ -63,13 +63,14 @@ namespace Flickr_Baby {
                 if (flickr_queue.Count == 0)
                     return;
 
-                WebClient web = new WebClient();
-                string photo_page = web.DownloadString(flickr_queue[0].ToString());
-                string picture = Utility.get_text_bw_tags(photo_page, "<img src=\"", "\"");
-                string file = Path.GetFullPath(Path.Combine(save ? save_path : Path.GetTempPath(), Path.GetFileName(new Uri(picture).LocalPath)));
-                web.DownloadFile(picture, file);
-                // 20 is SPI_SETDESKWALLPAPER; 3 updates the user's profile and tells every window.
-                SystemParametersInfo(20, 0, file, 3);
+                using (WebClient web = new WebClient()) {
+                    string photo_page = web.DownloadString(flickr_queue[0].ToString());
+                    string picture = Utility.get_text_bw_tags(photo_page, "<img src=\"", "\"");
+                    string file = Path.GetFullPath(Path.Combine(save ? save_path : Path.GetTempPath(), Path.GetFileName(new Uri(picture).LocalPath)));
+                    web.DownloadFile(picture, file);
+                    // 20 is SPI_SETDESKWALLPAPER; 3 updates the user's profile and tells every window.
+                    SystemParametersInfo(20, 0, file, 3);
+                }
 
                 flickr_queue.RemoveAt(0);
                 if (flickr_images.Count > 0)

@@ -21,20 +21,25 @@ namespace Flickr_Baby {
         ----------------------------------------------------*/
         public static StringBuilder get_content(string query) {
             WebClient myre = new WebClient();
+            StreamReader read = null;
             try {
-                StreamReader read = new StreamReader(myre.OpenRead(search_link + query));
+                read = new StreamReader(myre.OpenRead(search_link + query));
                 StringBuilder content = new StringBuilder("");
                 while (!(read.EndOfStream)) {
                     // ReadLine drops line breaks, so the page becomes one line; the scans that
                     // follow do not depend on line structure.
                     content.Append(read.ReadLine());
                 }
-                read.Close();
                 return content;
             } catch (Exception e) {
                 Form1.logger(e.StackTrace);
                 // On a failed request the caller gets null rather than empty content.
                 return null;
+            } finally {
+                // Release the connection and the client whether the read worked or not.
+                if (read != null)
+                    read.Close();
+                myre.Dispose();
             }
         }
 
