@@ -20,10 +20,10 @@ namespace Flickr_Baby {
         get_content(string)
         ----------------------------------------------------*/
         public static StringBuilder get_content(string query) {
-            WebClient myre = new WebClient();
+            WebClient web = new WebClient();
             StreamReader read = null;
             try {
-                read = new StreamReader(myre.OpenRead(search_link + query));
+                read = new StreamReader(web.OpenRead(search_link + query));
                 StringBuilder content = new StringBuilder("");
                 while (!(read.EndOfStream)) {
                     // ReadLine drops line breaks, so the page becomes one line; the scans that
@@ -39,7 +39,7 @@ namespace Flickr_Baby {
                 // Release the connection and the client whether the read worked or not.
                 if (read != null)
                     read.Close();
-                myre.Dispose();
+                web.Dispose();
             }
         }
 
