@@ -54,13 +54,13 @@ namespace Flickr_Baby {
             string end_tag = "</p>";
             int start = -1;
             ArrayList metaTag = new ArrayList();
-            foreach (string said in td_original) {
-                start = said.IndexOf(beg_tag);
+            foreach (string cell in td_original) {
+                start = cell.IndexOf(beg_tag);
                 if (start == -1)
                     continue;
-                int end = said.IndexOf(end_tag, start);
+                int end = cell.IndexOf(end_tag, start);
                 // The cut keeps the closing tag, so the regexes below can strip all markup evenly.
-                metaTag.Add(said.Substring(start, end - start + end_tag.Length));
+                metaTag.Add(cell.Substring(start, end - start + end_tag.Length));
             }
 
             if (metaTag.Count == 0)
@@ -165,16 +165,16 @@ namespace Flickr_Baby {
 
             // The links and the tag lists come from separate scans, so link i and tag list i only
             // match when each picture has one cell of each kind.
-            string[] reframed = new string[td.Count];
+            string[] links = new string[td.Count];
             Regex re = new Regex("href[^ \t\n]*", RegexOptions.Multiline);
             //get the download link
             int i = 0;
             foreach (var data in td) {
                 // Match takes the first href run up to whitespace, and the two Replace calls strip
                 // the attribute prefix and the quotes, leaving the bare link.
-                reframed[i] = re.Match(data.ToString()).Value;
-                reframed[i] = reframed[i].Replace("href=\"", "");
-                reframed[i] = reframed[i].Replace("\"", "");
+                links[i] = re.Match(data.ToString()).Value;
+                links[i] = links[i].Replace("href=\"", "");
+                links[i] = links[i].Replace("\"", "");
                 i++;
             }
 
@@ -186,7 +186,7 @@ namespace Flickr_Baby {
             td.Clear();
 
             // with j as download link
-            td.Add(reframed);
+            td.Add(links);
             // with j as detail
             td.Add(meta_tags);
 
