@@ -265,7 +265,7 @@ namespace Flickr_Baby {
                     flickr_form.save = false;
                 else {
                     // Only the exact text "1" turns saving on.
-                    flickr_form.save = root[0].FirstChild.Value == "1" ? true : false;
+                    flickr_form.save = root[0].FirstChild.Value == "1";
                 }
 
                 if (flickr_form.save) {
