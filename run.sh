@@ -8,7 +8,7 @@ command -v mono >/dev/null && command -v xvfb-run >/dev/null && command -v xauth
 mkdir -p stubs/bin
 gcc -shared -fPIC -o stubs/bin/libuser32.so stubs/user32.c
 # Build before http_proxy points at the stand-in: the package restore must reach the registry.
-dotnet build tests
+if [ "${1:-}" = test ]; then dotnet build tests; else dotnet build src; fi
 port=${FLICKR_PORT:-8123}
 python3 stubs/flickr.py "$port" 2>stubs/bin/flickr.log &
 trap "kill $!" EXIT
